@@ -14,7 +14,7 @@ public static class ClanData
     /// ColorIndex is clamped into the palette, so a stale or out-of-range saved index falls back to
     /// the first or last colour instead of throwing.
     /// </summary>
-    public static Color TagColor => SettingsData.Palette[Mathf.Clamp(ColorIndex, 0, SettingsData.Palette.Length - 1)].col;
+    public static Color TagColor => SettingsData.Palette[Mathf.Clamp(ColorIndex, 0, SettingsData.Palette.Length - 1)].Item4;
     public static string Prefix => HasClan && !string.IsNullOrEmpty(Tag) ? "[" + Tag + "] " : "";
 
     static bool loaded;

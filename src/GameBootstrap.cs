@@ -5,6 +5,7 @@ public static class GameBootstrap
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
     public static void Boot()
     {
+        if (Application.isBatchMode) { NetGame.BootServer(); return; }     // headless-сервер: только сеть
         // в сетевой игре миром управляет сетевая часть — локальный GameManager не создаётся
         if (NetGame.Active) { NetGame.BootClient(); return; }
         // An existing GameManager in the scene blocks the bootstrap, so a scene can be set up by

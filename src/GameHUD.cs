@@ -145,13 +145,13 @@ public class GameHUD : MonoBehaviour
 
         // --- top-left info ---
         GUI.Label(new Rect(16, 10, 400, 40), $"Очки: {gm.Score}", big);
-        if (gm.CurrentGame == GameManager.GameMode.Campaign)
+        if (gm.CurrentGame == GameManager.GameMode.Survival)
             GUI.Label(new Rect(16, 48, 400, 30), $"Волна: {gm.Wave}", mid);
         else
             GUI.Label(new Rect(16, 48, 400, 30), $"Наши: {TankRegistry.CountAlive(Team.Player)}   Враги: {TankRegistry.CountAlive(Team.Enemy)}", mid);
 
         // weather
-        if (Weather.Current != Weather.Kind.Clear)
+        if (Weather.Current != WeatherKind.Clear)
             GUI.Label(new Rect(16, 76, 400, 26), "Погода: " + Weather.Name, mid);
 
         if (gm.AirstrikesLeft > 0)

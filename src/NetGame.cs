@@ -62,6 +62,7 @@ public static class NetGame
         go.AddComponent<HangarUI>();
         go.AddComponent<ModulePanel>();
         go.AddComponent<TouchControls>();
+        go.AddComponent<ChatHUD>();
         gm.BeginGame();
     }
 
@@ -94,7 +95,7 @@ public static class NetGame
     {
         BuildArena();
         if (!CreateManager()) return;
-        Transport().SetConnectionData(ServerIp, Port);
+        Transport().SetConnectionData(PlayerPrefs.GetString("net_server", ServerIp), Port);   // адрес сервера из настроек
         NetworkManager.Singleton.StartClient();
     }
 

@@ -1,11 +1,8 @@
 using UnityEngine;
 
-public enum ModuleId { Engine, Turret, Gun, Tracks, Fuel, Radio }
-public enum ModState { Ok, Damaged, Broken }
-
 // Повреждаемые модули танка. Срабатывает на попадание.
 // Двигатель повреждён -> медленнее; разбит -> стоит.
-// Гусеницы повреждены -> перезарядка х1.8; разбиты -> с шансом 25% танк уничтожен.
+// Боеукладка повреждена -> перезарядка х1.8; разбита -> с шансом 25% танк уничтожен.
 // Башня/пушка повреждены -> поворот/стрельба хуже; разбиты -> не работают.
 // Топливо разбито -> пожар; рация разбита -> нет голоса.
 [RequireComponent(typeof(Health))]
@@ -30,7 +27,7 @@ public class TankModules : MonoBehaviour
     public float SpeedMul => st[(int)ModuleId.Engine] == ModState.Damaged ? 0.6f : 1f;
     public float TurretMul => Mul(ModuleId.Turret);
     public float GunMul => Mul(ModuleId.Gun);
-    public float ReloadMul => st[(int)ModuleId.Tracks] != ModState.Ok ? 1.8f : 1f;
+    public float ReloadMul => st[(int)ModuleId.Ammo] != ModState.Ok ? 1.8f : 1f;
     public bool RadioDead => st[(int)ModuleId.Radio] == ModState.Broken;
     public bool Burning => burning;
 
@@ -63,7 +60,7 @@ public class TankModules : MonoBehaviour
         // A broken module is never picked again, so a fire starts only once per break and does not
         // reignite until repair.
         if (idx == (int)ModuleId.Fuel && st[idx] == ModState.Broken) { burning = true; burnLeft = 100f; }
-        if (idx == (int)ModuleId.Tracks && st[idx] == ModState.Broken && Random.value < 0.25f)
+        if (idx == (int)ModuleId.Ammo && st[idx] == ModState.Broken && Random.value < 0.25f)
             health.TakeDamage(999999f); // разбитый модуль с шансом 25% уничтожает танк
     }
 
