@@ -13,6 +13,9 @@ public static class RobotBossFactory
         root.transform.position = pos;
         var model = new GameObject("Model");
         model.transform.SetParent(root.transform, false);
+        // Built at twice its size and halved: 3.3 high, with the cannon at hip height, low enough
+        // for its shots to strike the tanks' sides rather than glance off their roofs.
+        model.transform.localScale = Vector3.one * 0.5f;
         Transform m = model.transform;
 
         Color steel = new Color(0.32f, 0.33f, 0.36f);
@@ -40,11 +43,12 @@ public static class RobotBossFactory
         Part(PrimitiveType.Cylinder, m, new Vector3(-1.85f, 4.8f, 0f), new Vector3(0.4f, 0.6f, 0.4f), Vector3.zero, steel, "UpperArmL");
         Part(PrimitiveType.Cylinder, m, new Vector3(-1.85f, 3.8f, 0.2f), new Vector3(0.35f, 0.5f, 0.35f), new Vector3(-20f, 0f, 0f), steel, "ForearmL");
 
-        // right arm: the plasma cannon, with the muzzle just past the glowing tip
+        // right arm: the plasma cannon held forward, with the muzzle just past the glowing tip
         Part(PrimitiveType.Sphere, m, new Vector3(1.75f, 5.6f, 0f), new Vector3(0.8f, 0.8f, 0.8f), Vector3.zero, dark, "ShoulderR");
+        Part(PrimitiveType.Cylinder, m, new Vector3(1.85f, 4.6f, 0f), new Vector3(0.4f, 0.6f, 0.4f), Vector3.zero, steel, "UpperArmR");
         var arm = new GameObject("CannonArm");
         arm.transform.SetParent(m, false);
-        arm.transform.localPosition = new Vector3(1.85f, 5.1f, 0f);
+        arm.transform.localPosition = new Vector3(1.85f, 3.4f, 0f);
         Part(PrimitiveType.Cube, arm.transform, new Vector3(0f, 0f, 0.4f), new Vector3(0.8f, 0.8f, 1.6f), Vector3.zero, steel, "CannonBody");
         Part(PrimitiveType.Cylinder, arm.transform, new Vector3(0f, 0f, 1.9f), new Vector3(0.35f, 0.8f, 0.35f), new Vector3(90f, 0f, 0f), dark, "CannonBarrel");
         Glow(Part(PrimitiveType.Cylinder, arm.transform, new Vector3(0f, 0f, 2.7f), new Vector3(0.45f, 0.06f, 0.45f), new Vector3(90f, 0f, 0f), glow, "CannonTip"), glow);
@@ -55,9 +59,9 @@ public static class RobotBossFactory
         // One upright capsule covers the whole body; being round, it fits whichever way the model
         // faces, since BossMech turns the model and not the root.
         var capsule = root.AddComponent<CapsuleCollider>();
-        capsule.center = new Vector3(0f, 3.3f, 0f);
-        capsule.radius = 1.7f;
-        capsule.height = 6.6f;
+        capsule.center = new Vector3(0f, 1.65f, 0f);
+        capsule.radius = 0.85f;
+        capsule.height = 3.3f;
         capsule.direction = 1;
         var rb = root.AddComponent<Rigidbody>();
         rb.mass = 500f;
@@ -70,7 +74,7 @@ public static class RobotBossFactory
         HealthBar bar = root.AddComponent<HealthBar>();
         bar.health = h;
         bar.label = "РОБОТ-БОСС";
-        bar.heightOffset = 7.6f;
+        bar.heightOffset = 4.2f;
         // Added after Health and the body, which BossMech picks up in Start; anim stays null.
         BossMech mech = root.AddComponent<BossMech>();
         mech.model = m;
