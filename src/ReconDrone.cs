@@ -58,36 +58,28 @@ public class ReconDrone : MonoBehaviour
     /// <summary>A glowing diamond; it spins along with the drone it hangs from.</summary>
     Transform MakeMarker()
     {
-        var go = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        Destroy(go.GetComponent<Collider>());
-        go.name = "ReconMarker";
-        go.transform.SetParent(transform, false);
-        go.transform.localRotation = Quaternion.Euler(45f, 0f, 45f);
-        go.transform.localScale = Vector3.one * 0.8f;
-        go.GetComponent<Renderer>().material = Mats.Emissive(new Color(0.4f, 0.85f, 1f), 2.5f);
-        return go.transform;
+        Transform mark = Part(PrimitiveType.Cube, Vector3.zero, Vector3.one * 0.8f, Mats.Emissive(new Color(0.4f, 0.85f, 1f), 2.5f), "ReconMarker");
+        mark.localRotation = Quaternion.Euler(45f, 0f, 45f);
+        return mark;
     }
 
-    /// <summary>Small drone: grey body with four glowing rotor discs.</summary>
+    /// <summary>Small drone: grey body under a glowing rotor disc.</summary>
     void Build()
     {
-        var body = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        Destroy(body.GetComponent<Collider>());
-        body.name = "DroneBody";
-        body.transform.SetParent(transform, false);
-        body.transform.localScale = new Vector3(0.8f, 0.25f, 0.8f);
-        body.GetComponent<Renderer>().material = Mats.Lit(new Color(0.25f, 0.28f, 0.32f));
-        for (int i = 0; i < 4; i++)
-        {
-            var rot = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-            Destroy(rot.GetComponent<Collider>());
-            rot.name = "Rotor";
-            rot.transform.SetParent(transform, false);
-            // Rotors on the diagonals.
-            float a = i * Mathf.PI * 0.5f + Mathf.PI * 0.25f;
-            rot.transform.localPosition = new Vector3(Mathf.Cos(a) * 0.7f, 0.15f, Mathf.Sin(a) * 0.7f);
-            rot.transform.localScale = new Vector3(0.6f, 0.03f, 0.6f);
-            rot.GetComponent<Renderer>().material = Mats.Emissive(new Color(0.4f, 0.85f, 1f), 1.4f);
-        }
+        Part(PrimitiveType.Cube, Vector3.zero, new Vector3(0.8f, 0.25f, 0.8f), Mats.Lit(new Color(0.25f, 0.28f, 0.32f)), "DroneBody");
+        Part(PrimitiveType.Cylinder, new Vector3(0f, 0.2f, 0f), new Vector3(1.6f, 0.03f, 1.6f), Mats.Emissive(new Color(0.4f, 0.85f, 1f), 1.4f), "Rotor");
+    }
+
+    // A primitive without collider, hanging from the drone.
+    Transform Part(PrimitiveType type, Vector3 localPos, Vector3 scale, Material mat, string name)
+    {
+        var go = GameObject.CreatePrimitive(type);
+        Destroy(go.GetComponent<Collider>());
+        go.name = name;
+        go.transform.SetParent(transform, false);
+        go.transform.localPosition = localPos;
+        go.transform.localScale = scale;
+        go.GetComponent<Renderer>().material = mat;
+        return go.transform;
     }
 }

@@ -19,10 +19,12 @@ public class Barrel : MonoBehaviour {
         // Structures take a flat 245. Units fall off from 350 at the centre to 70 at radius 7.
         Destructible.DamageArea(p, radius, damage * 0.7f);
         Crater.Spawn(p, radius * 0.7f);
+        var hurt = new System.Collections.Generic.HashSet<Health>();
         foreach (var col in Physics.OverlapSphere(p, radius)) {
             var h = col.GetComponentInParent<Health>();
-            // Team is not checked, so every living unit in range is hurt.
-            if (h != null && h.current > 0) {
+            // Team is not checked, so every living unit in range is hurt, once however many
+            // colliders it has in range.
+            if (h != null && h.current > 0 && hurt.Add(h)) {
                 float d = Vector3.Distance(p, h.transform.position);
                 h.TakeDamage(damage * Mathf.Lerp(1f, 0.2f, Mathf.Clamp01(d / radius)));
             }

@@ -200,19 +200,26 @@ namespace UnityEngine
             Step();
         }
 
-        // click TEXT [N]: the N-th button or toggle of the last frame whose caption is TEXT, or else contains it.
+        // click TEXT [N]: the N-th button or toggle of the last frame whose caption is TEXT, or else
+        // contains it. A trailing number is N only when the whole text matches no caption.
         static void ClickCaption(string[] w)
         {
             if (Time.frameCount == 0) Step();   // nothing drawn yet
-            int n = 1, last = w.Length;
-            if (w.Length > 2 && int.TryParse(w[^1], out int k)) { n = k; last--; }
-            string text = string.Join(" ", w, 1, last - 1);
-            var clickable = lastGui.Where(r => r.Kind == "button" || r.Kind == "toggle").ToList();
-            var exact = clickable.Where(r => string.Equals(r.Text, text, StringComparison.OrdinalIgnoreCase)).ToList();
-            var matches = exact.Count > 0 ? exact : clickable.Where(r => r.Text != null && r.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            string text = string.Join(" ", w, 1, w.Length - 1);
+            List<GuiRecord> matches = Matching(text);
+            int n = 1;
+            if (matches.Count == 0 && w.Length > 2 && int.TryParse(w[^1], out n))
+                matches = Matching(text = string.Join(" ", w, 1, w.Length - 2));
             if (n < 1 || n > matches.Count) { Out.WriteLine($"no button \"{text}\" ({matches.Count} found)"); return; }
             GuiRecord rec = matches[n - 1];
             ClickAt(rec.Rect.center, rec.Text);
+        }
+
+        static List<GuiRecord> Matching(string text)
+        {
+            var clickable = lastGui.Where(r => r.Kind == "button" || r.Kind == "toggle").ToList();
+            var exact = clickable.Where(r => string.Equals(r.Text, text, StringComparison.OrdinalIgnoreCase)).ToList();
+            return exact.Count > 0 ? exact : clickable.Where(r => r.Text != null && r.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
         }
 
         static void PrintGui(string filter)

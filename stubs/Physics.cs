@@ -123,6 +123,8 @@ namespace UnityEngine
                 c.Refresh();
                 if (!Geo.Clip(origin, d, c.min - pad, c.max + pad, limit, out _, out _)) continue;
                 if (!c.gameObject.activeInHierarchy || !c.Cast(origin, d, radius, limit, ref h)) continue;
+                // A single sphere cast, as Unity's, does not report what the sphere starts inside.
+                if (!all && radius > 0f && h.t == 0f) continue;
                 var hit = new RaycastHit { m_Collider = c, point = h.p, normal = h.n, distance = h.t };
                 if (all) found.Add(hit);
                 else limit = h.t;
@@ -165,6 +167,15 @@ namespace UnityEngine
                     if (!c.gameObject.activeInHierarchy) continue;
                     bool ok = box != null ? c.SweepBox(box.box, d, dist, lo, hi, ref h) : c.Cast(ball.c, d, ball.r, dist, ref h);
                     if (!ok) continue;
+                    if (h.t == 0f)
+                    {
+                        // No solver pushes overlapping bodies apart here, so a body already inside
+                        // something may move away from it or along it: only moving further in is a
+                        // hit, with the normal pointing out of the obstacle so that a slide works.
+                        Vector3 away = (box != null ? box.box.c : ball.c) - h.p;
+                        if (Vector3.Dot(d, away) >= 0f) continue;
+                        h.n = away.normalized;
+                    }
                     var hit = new RaycastHit { m_Collider = c, point = h.p, normal = h.n, distance = h.t };
                     if (c.hitMark != own) { c.hitMark = own; c.hitSlot = found.Count; found.Add(hit); }
                     else if (h.t < found[c.hitSlot].distance) found[c.hitSlot] = hit;
