@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine, written for this project: objects, components, transforms and the MonoBehaviour lifecycle.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -18,7 +17,6 @@ namespace UnityEngine
         string objName = "";
 
         public virtual string name { get => objName; set => objName = value ?? ""; }
-        public int GetInstanceID() => id;
         public override string ToString() => name;
         public override bool Equals(object other) => ReferenceEquals(this, other);
         public override int GetHashCode() => id;
@@ -115,8 +113,6 @@ namespace UnityEngine
             if (activeInHierarchy != before) Engine.Propagate(this, !before);
         }
 
-        public bool CompareTag(string t) => tag == t;
-
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type type)
@@ -201,7 +197,6 @@ namespace UnityEngine
         public Transform transform => go.transform;
         public override string name { get => go != null ? go.name : base.name; set { if (go != null) go.name = value; } }
         public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.tag == t;
 
         // Hooks for stand-in components (colliders, cameras): attached and destroyed.
         internal virtual void EngineAdded() { }
@@ -243,10 +238,9 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
         public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.target == this);
         public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.target == this && i.method.Name == methodName);
-        public bool IsInvoking(string methodName) => Engine.invokes.Exists(i => i.target == this && i.method.Name == methodName);
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Vector3 lp;
         internal Quaternion lr = Quaternion.identity;
@@ -309,9 +303,6 @@ namespace UnityEngine
 
         public Transform parent { get => par; set => SetParent(value, true); }
         public Transform root { get { Transform t = this; while (t.par != null) t = t.par; return t; } }
-        public int childCount => kids.Count;
-        public Transform GetChild(int i) => kids[i];
-        public IEnumerator GetEnumerator() => new List<Transform>(kids).GetEnumerator();
 
         public Transform Find(string n)
         {
@@ -363,8 +354,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = lr * q;
             else rotation = q * rotation;
         }
-        public void Translate(Vector3 v, Space relativeTo = Space.Self)
-            => position += relativeTo == Space.Self ? TransformDirection(v) : v;
         public void LookAt(Vector3 target) => LookAt(target, Vector3.up);
         public void LookAt(Vector3 target, Vector3 worldUp)
         {
@@ -375,10 +364,6 @@ namespace UnityEngine
 
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
-        public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
     }
 
     // ---------- engine internals: object lists, lifecycle calls, destroy, clone ----------

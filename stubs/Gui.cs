@@ -23,7 +23,6 @@ namespace UnityEngine
         public int fingerId;
         public Vector2 position, deltaPosition;
         public TouchPhase phase;
-        public int tapCount;
     }
 
     public static class Input
@@ -38,7 +37,6 @@ namespace UnityEngine
         public static Vector3 mousePosition => mouse;
         public static bool GetKey(KeyCode k) => held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
-        public static bool GetKeyUp(KeyCode k) => up.Contains(k);
         public static bool GetMouseButton(int b) => held.Contains(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => down.Contains(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonUp(int b) => up.Contains(KeyCode.Mouse0 + b);
@@ -87,7 +85,7 @@ namespace UnityEngine
                 touchList[i] = t;
             }
             foreach (var kv in pendingTouch)
-                if (kv.Value.kind == 0) touchList.Add(new Touch { fingerId = kv.Key, position = kv.Value.pos, phase = TouchPhase.Began, tapCount = 1 });
+                if (kv.Value.kind == 0) touchList.Add(new Touch { fingerId = kv.Key, position = kv.Value.pos, phase = TouchPhase.Began });
             pendingTouch.Clear();
         }
 
@@ -256,10 +254,5 @@ namespace UnityEngine
             GUI.matrix = Matrix4x4.TRS(p, Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.TRS(-p, Quaternion.identity, Vector3.one) * GUI.matrix;
         }
 
-        public static void ScaleAroundPivot(Vector2 scale, Vector2 pivot)
-        {
-            Vector3 p = new Vector3(pivot.x, pivot.y, 0f);
-            GUI.matrix = Matrix4x4.TRS(p, Quaternion.identity, new Vector3(scale.x, scale.y, 1f)) * Matrix4x4.TRS(-p, Quaternion.identity, Vector3.one) * GUI.matrix;
-        }
     }
 }

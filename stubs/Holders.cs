@@ -43,11 +43,9 @@ namespace UnityEngine
         internal static bool inFixed;
         public const float FrameTime = 1f / 60f;
         public static float time => inFixed ? fixedNow : now;
-        public static float fixedTime => fixedNow;
         public static float deltaTime => inFixed ? fixedStep : FrameTime * scale;
         public static float unscaledDeltaTime => FrameTime;
         public static float unscaledTime => unscaledNow;
-        public static float realtimeSinceStartup => unscaledNow;
         public static float fixedDeltaTime { get => fixedStep; set => fixedStep = value; }
         public static float timeScale { get => scale; set => scale = Mathf.Max(0f, value); }
         public static int frameCount { get; internal set; }
@@ -144,7 +142,6 @@ namespace UnityEngine
         public Texture2D(int w, int h) { width = w; height = h; pixels = new Color[w * h]; }
         public static Texture2D whiteTexture => white ??= new Texture2D(4, 4) { name = "white" };
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void Apply() { }
     }
 
@@ -163,11 +160,8 @@ namespace UnityEngine
             keywords = new HashSet<string>(src.keywords);
         }
         public void SetColor(string n, Color c) => props[n] = c;
-        public Color GetColor(string n) => props.TryGetValue(n, out object v) ? (Color)v : Color.black;
         public void SetFloat(string n, float f) => props[n] = f;
         public void EnableKeyword(string k) => keywords.Add(k);
-        public void DisableKeyword(string k) => keywords.Remove(k);
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
     }
 
     public class Mesh : Object
@@ -217,12 +211,9 @@ namespace UnityEngine
     {
         Vector3[] points = new Vector3[0];
         public bool useWorldSpace = true;
-        public float widthMultiplier = 1f, startWidth = 1f, endWidth = 1f;
-        public Color startColor = Color.white, endColor = Color.white;
-        public int numCapVertices, numCornerVertices;
+        public float widthMultiplier = 1f;
+        public int numCapVertices;
         public int positionCount { get => points.Length; set => Array.Resize(ref points, Math.Max(0, value)); }
-        public void SetPosition(int i, Vector3 p) => points[i] = p;
-        public Vector3 GetPosition(int i) => points[i];
         public void SetPositions(Vector3[] ps) { for (int i = 0; i < ps.Length && i < points.Length; i++) points[i] = ps[i]; }
     }
 
@@ -247,7 +238,6 @@ namespace UnityEngine
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public void SetBool(string n, bool v) => parameters[n] = v;
         public void SetFloat(string n, float v) => parameters[n] = v;
-        public void SetTrigger(string n) => parameters[n] = true;
     }
 
     public class AudioClip : Object
@@ -330,8 +320,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Values[key] = value;
         public static void SetFloat(string key, float value) => Values[key] = value;
         public static void SetString(string key, string value) => Values[key] = value ?? "";
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
 
         public static void Save()
         {
@@ -393,7 +381,6 @@ namespace UnityEngine.SceneManagement
     {
         public int buildIndex => 0;
         public string name => "Main";
-        public bool isLoaded => true;
 
         // Root objects of the scene: those with no parent and not kept across loads.
         public GameObject[] GetRootGameObjects()

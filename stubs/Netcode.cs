@@ -138,14 +138,13 @@ namespace Unity.Netcode.Transports.UTP
         {
             public string Address;
             public ushort Port;
-            public string ServerListenAddress;
         }
 
         public ConnectionAddressData ConnectionData;
 
         public void SetConnectionData(string ipv4Address, ushort port, string listenAddress = null)
         {
-            ConnectionData = new ConnectionAddressData { Address = ipv4Address, Port = port, ServerListenAddress = listenAddress };
+            ConnectionData = new ConnectionAddressData { Address = ipv4Address, Port = port };
         }
     }
 }

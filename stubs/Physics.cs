@@ -212,8 +212,6 @@ namespace UnityEngine
 
         public Bounds bounds { get { Refresh(); return new Bounds((min + max) * 0.5f, max - min); } }
 
-        public Vector3 ClosestPoint(Vector3 position) { Refresh(); return Closest(position); }
-
         internal override void EngineAdded() => all.Add(this);
         internal override void EngineRemoved() => all.Remove(this);
 
@@ -343,7 +341,6 @@ namespace UnityEngine
         static int stampId;
 
         public Mesh sharedMesh { get => m_Mesh; set { m_Mesh = value; version++; } }
-        public bool convex { get; set; }
 
         internal override void Rebuild()
         {
@@ -556,12 +553,10 @@ namespace UnityEngine
         public RigidbodyConstraints constraints { get; set; }
         public Vector3 centerOfMass { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
-        public bool detectCollisions { get; set; } = true;
 
         // No solver: moves happen at once and forces are dropped.
         public void MovePosition(Vector3 position) => transform.position = position;
         public void MoveRotation(Quaternion rotation) => transform.rotation = rotation;
-        public void AddForce(Vector3 force) { }
 
         public RaycastHit[] SweepTestAll(Vector3 direction, float maxDistance = Mathf.Infinity,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
