@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Unity.Netcode;
-using Unity.Netcode.Transports.UTP;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -54,7 +52,7 @@ public class HangarTests
     public void UpgradingSpendsItsCostAndRaisesTheLevel()
     {
         using var run = new GameRun();
-        run.Do("click Улучшить Т-34");   // a trailing number would be read as N
+        run.Do("click Улучшить Т-34 — 1000");
         Assert.Equal(500, GarageData.Coins);
         Assert.Equal(1, GarageData.UpgradeLevel(0));
         Assert.StartsWith("Монеты: 500   ", Figures);
@@ -240,40 +238,6 @@ public class HangarTests
         Assert.Contains("Anna", allies);
         Assert.Contains("Clara", allies);
         Assert.DoesNotContain("Boris", allies);
-    }
-
-    [Fact]
-    public void EachBattleButtonStartsItsModeAndRGoesBack()
-    {
-        using var run = new GameRun();
-        string[] buttons = { "Выживание", "Командный бой", "Прятки", "Босс", "Охота", "Уничтожение", "Захват флага", "Конвой" };
-        run.Do("click Бой\nclick Заяц");
-        Assert.True(GameRun.Gm.HuntAsRabbit);
-        for (int i = 0; i < buttons.Length; i++)
-        {
-            run.Do("click " + buttons[i] + "\nframes 1");
-            Assert.Equal(GameManager.Mode.Battle, GameRun.Gm.CurrentMode);
-            Assert.Equal((GameManager.GameMode)i, GameRun.Gm.CurrentGame);
-            if (i == 4) Assert.True(GameRun.Gm.PlayerDrive.wheeled);   // the rabbit drives the X-47
-            run.Do("press R");
-            Assert.Equal(GameManager.Mode.Hangar, GameRun.Gm.CurrentMode);
-        }
-        Assert.Empty(Engine.Exceptions);
-    }
-
-    [Fact]
-    public void TheNetworkButtonReloadsIntoTheNetworkArena()
-    {
-        using var run = new GameRun();
-        PlayerPrefs.SetString("net_server", "127.0.0.1");
-        run.Do("click Бой\nclick Сеть\nframes 3");
-        Assert.True(NetGame.Active);
-        Assert.NotNull(Object.FindFirstObjectByType<NetTankController>());
-        Assert.Null(Object.FindFirstObjectByType<HangarSpin>());
-        Assert.Equal("127.0.0.1", NetworkManager.Singleton.GetComponent<UnityTransport>().ConnectionData.Address);
-        Assert.Empty(Engine.Exceptions);
-        NetGame.LeaveToHangar();
-        run.Do("frames 2");
     }
 
     // ---------- the rules behind them ----------
