@@ -37,6 +37,7 @@ namespace UnityEngine
         public static Vector3 mousePosition => mouse;
         public static bool GetKey(KeyCode k) => held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
+        public static bool GetKeyUp(KeyCode k) => up.Contains(k);
         public static bool GetMouseButton(int b) => held.Contains(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => down.Contains(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonUp(int b) => up.Contains(KeyCode.Mouse0 + b);
