@@ -233,7 +233,6 @@ namespace UnityEngine
         // The box a moving along d; lo/hi bound the whole sweep.
         internal abstract bool SweepBox(in Obb a, Vector3 d, float maxDist, Vector3 lo, Vector3 hi, ref Hit h);
         internal abstract bool Overlap(Vector3 p, float r);
-        internal abstract Vector3 Closest(Vector3 p);
     }
 
     public class BoxCollider : Collider
@@ -263,7 +262,6 @@ namespace UnityEngine
         internal override bool Cast(Vector3 o, Vector3 d, float r, float maxDist, ref Hit h) => Geo.CastBox(o, d, r, maxDist, box, ref h);
         internal override bool SweepBox(in Obb a, Vector3 d, float maxDist, Vector3 lo, Vector3 hi, ref Hit h) => Geo.SweepBoxBox(a, d, maxDist, box, ref h);
         internal override bool Overlap(Vector3 p, float r) => (p - box.Closest(p)).sqrMagnitude <= r * r;
-        internal override Vector3 Closest(Vector3 p) => box.Closest(p);
     }
 
     public class SphereCollider : Collider
@@ -288,7 +286,6 @@ namespace UnityEngine
         internal override bool Cast(Vector3 o, Vector3 d, float rr, float maxDist, ref Hit h) => Geo.CastCapsule(o, d, rr, maxDist, c, c, r, ref h);
         internal override bool SweepBox(in Obb a, Vector3 d, float maxDist, Vector3 lo, Vector3 hi, ref Hit h) => Geo.SweepBoxCapsule(a, d, maxDist, c, c, r, ref h);
         internal override bool Overlap(Vector3 p, float rr) => (p - c).sqrMagnitude <= (r + rr) * (r + rr);
-        internal override Vector3 Closest(Vector3 p) => Geo.CapsuleClosest(p, c, c, r);
     }
 
     public class CapsuleCollider : Collider
@@ -325,7 +322,6 @@ namespace UnityEngine
         internal override bool Cast(Vector3 o, Vector3 d, float rr, float maxDist, ref Hit h) => Geo.CastCapsule(o, d, rr, maxDist, p0, p1, r, ref h);
         internal override bool SweepBox(in Obb a, Vector3 d, float maxDist, Vector3 lo, Vector3 hi, ref Hit h) => Geo.SweepBoxCapsule(a, d, maxDist, p0, p1, r, ref h);
         internal override bool Overlap(Vector3 p, float rr) => (p - Geo.ClosestOnSegment(p, p0, p1)).sqrMagnitude <= (r + rr) * (r + rr);
-        internal override Vector3 Closest(Vector3 p) => Geo.CapsuleClosest(p, p0, p1, r);
     }
 
     // Triangles in world space, double-sided. A uniform grid over x/z lists the triangles reaching
@@ -507,34 +503,6 @@ namespace UnityEngine
                     }
                 }
             return false;
-        }
-
-        // Rings of cells around the point; stops once no unvisited cell can hold anything nearer.
-        internal override Vector3 Closest(Vector3 p)
-        {
-            if (items == null || items.Length == 0) return p;
-            int cx = ClampX(CellX(p.x)), cz = ClampZ(CellZ(p.z));
-            float best = float.PositiveInfinity, cell = Math.Min(cw, ch);
-            Vector3 result = p;
-            for (int ring = 0; ; ring++)
-            {
-                bool inside = false;
-                for (int z = cz - ring; z <= cz + ring; z++)
-                    for (int x = cx - ring; x <= cx + ring; x += Math.Abs(z - cz) == ring ? 1 : 2 * ring)
-                    {
-                        if (x < 0 || z < 0 || x >= nx || z >= nz) continue;
-                        inside = true;
-                        int k = z * nx + x;
-                        for (int j = start[k]; j < start[k + 1]; j++)
-                        {
-                            int t = items[j];
-                            Vector3 q = Geo.ClosestOnTriangle(p, ta[t], tb[t], tc[t]);
-                            float sq = (p - q).sqrMagnitude;
-                            if (sq < best) { best = sq; result = q; }
-                        }
-                    }
-                if (!inside || best <= ring * cell * ring * cell) return result;
-            }
         }
     }
 
