@@ -109,11 +109,7 @@ public class HangarUI : MonoBehaviour
         GUI.Label(new Rect(r.x + 6, r.y + 22, r.width - 12, 18),
             state + " · " + GarageData.UpgradeLevel(i) + "/" + GarageData.MaxUpgrade, small);
         Rect br = new Rect(r.x + 4, r.y + 42, r.width - 8, 24);
-        if (done && !sel)
-        {
-            if (GUI.Button(br, Loc.T("Выбрать ", "Select ", "选择 ") + st.display + " (" + CountryOf(st) + ")", btn))
-            { GarageData.Select(i); gm.EnterHangar(); }
-        }
+        if (done && !sel) SelectButton(gm, i, br);
         else if (next)
         {
             // Research needs the branch's top tank at 5/5 and 10000 coins plus 10000 XP.
@@ -142,7 +138,14 @@ public class HangarUI : MonoBehaviour
                 && GarageData.BuyPremium(i))
                 gm.EnterHangar();
         }
-        else if (!sel && GUI.Button(br, Loc.T("Выбрать ", "Select ", "选择 ") + st.display + " (" + CountryOf(st) + ")", btn))
+        else if (!sel) SelectButton(gm, i, br);
+    }
+
+    // Выбор исследованного или купленного танка; витрина ангара перестраивается под него
+    void SelectButton(GameManager gm, int i, Rect r)
+    {
+        TankStats st = TankStats.All[i];
+        if (GUI.Button(r, Loc.T("Выбрать ", "Select ", "选择 ") + st.display + " (" + CountryOf(st) + ")", btn))
         { GarageData.Select(i); gm.EnterHangar(); }
     }
 
