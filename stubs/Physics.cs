@@ -169,9 +169,11 @@ namespace UnityEngine
                     if (!ok) continue;
                     if (h.t == 0f)
                     {
-                        // No solver pushes overlapping bodies apart here, so a body already inside
-                        // something may move away from it or along it: only moving further in is a
-                        // hit, with the normal pointing out of the obstacle so that a slide works.
+                        // As rays cast from inside the body, a sweep does not report a static collider
+                        // it starts in. No solver pushes overlapping bodies apart here, so a body already
+                        // inside another body may move away from it or along it: only moving further in
+                        // is a hit, with the normal pointing out of the obstacle so that a slide works.
+                        if (c.attachedRigidbody == null) continue;
                         Vector3 away = (box != null ? box.box.c : ball.c) - h.p;
                         if (Vector3.Dot(d, away) >= 0f) continue;
                         h.n = away.normalized;

@@ -241,6 +241,30 @@ public class BattleModeTests
         Ends(run, "КОНВОЙ УНИЧТОЖЕН", false);
     }
 
+    [Fact]
+    public void ABuildingStopsATankDrivingAtItButNotTheTruckThatStartsInsideIt()
+    {
+        using var run = Start("click Бой\nclick Конвой");
+        ConvoyTruck truck = Object.FindFirstObjectByType<ConvoyTruck>();
+        Vector3 start = truck.transform.position;
+        GameObject house = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        house.transform.position = start + new Vector3(0f, 0f, 4f);   // over the truck's front half
+        house.transform.localScale = new Vector3(7f, 8f, 7f);
+
+        // the player drives at a wall 8 m ahead and stops at it
+        Transform p = Gm.PlayerTransform;
+        Put(p, 30f, -30f);
+        p.rotation = Quaternion.identity;
+        GameObject wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        wall.transform.position = p.position + new Vector3(0f, 0f, 8f);
+        wall.transform.localScale = new Vector3(8f, 6f, 1f);
+        run.Do("hold W\nseconds 3");
+        float gap = wall.transform.position.z - 0.5f - p.GetComponent<Collider>().bounds.max.z;
+        Assert.True(gap > 0f && gap < 0.5f, "gap " + gap);
+        Assert.True(truck.transform.position.z > start.z + 8f, "truck stopped at " + truck.transform.position);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // Wins a hunt from the hangar's battle tab (all rabbits shot) with the given streak before
     // it; returns the result screen's body and goes back to the hangar.
     static string WinHunt(GameRun run, int streak)
