@@ -34,7 +34,7 @@ public class Flag : MonoBehaviour
     {
         var gm = GameManager.Instance;
         if (gm == null || !gm.IsPlaying || captured) return;
-        if (carrier == null)
+        if (carrier is null)
         {
             // A dropped flag can be picked up again until its timer runs out. Pickup stops the
             // return timer.

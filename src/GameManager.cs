@@ -32,7 +32,7 @@ public class GameManager : MonoBehaviour
     public string ResultText = "";
     public bool Won;
     public bool playerIsBoss; // boss mode: which side the player is on
-    private bool pendingExit; // set by the pause-menu "back to hangar" button
+    private bool pendingExit; // set by the pause-menu "back to hangar" button and the touch R button
 
     // Timed battles (not Survival)
     public bool Timed;
@@ -109,7 +109,7 @@ public class GameManager : MonoBehaviour
     // mid-call; Update() picks it up after the calling code has finished.
     public void RequestBattle(GameMode mode) { pendingMode = mode; pendingBattle = true; }
 
-    public void RequestRestart() { if (CurrentMode == Mode.Battle) EnterHangar(); }
+    public void RequestRestart() { if (CurrentMode == Mode.Battle) pendingExit = true; }
 
     public void EnterBattle()
     {

@@ -108,6 +108,8 @@ public class TankController : MonoBehaviour
             pos.z = Mathf.Clamp(pos.z, -arena, arena);
             TankPhysics.SampleGround(pos, out Vector3 nA, out float hA);
             pos.y = hA + TankPhysics.Hover;
+            // A fall under way ends here, as the hull is put on the ground.
+            if (airborne) { airborne = false; fallVel = 0f; ApplyFallDamage(fallStartY - pos.y); }
             rb.MovePosition(pos);
             rb.MoveRotation(Quaternion.RotateTowards(rb.rotation, TankPhysics.AlignedRotation(nA, yaw), alignSpeed * Time.fixedDeltaTime));
             return;

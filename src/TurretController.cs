@@ -148,15 +148,17 @@ public class TurretController : MonoBehaviour
     private void OnDisable()
     {
         ReleaseCursor();
+        if (flameJet != null) flameJet.SetActive(false);
     }
 
     private void Update()
     {
         GameManager instance = GameManager.Instance;
-        // Outside play the cursor is freed and heat, aim and fire all stay frozen.
+        // Outside play the cursor is freed, the flame jet hidden, and heat, aim and fire all stay frozen.
         if (instance != null && !instance.IsPlaying)
         {
             ReleaseCursor();
+            if (flameJet != null) flameJet.SetActive(false);
             return;
         }
         // Cools by 0.3 per second, so full heat takes about 3.3 seconds to clear.

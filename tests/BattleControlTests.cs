@@ -391,7 +391,7 @@ public class BattleControlTests
     public void TouchControlsDriveAimFireAndTheirButtonsActAsTheKeysDo()
     {
         using var run = new GameRun();
-        run.Do("click Настройки\nclick Сенсорное управление");
+        run.Do("click Настройки\nclick Сенсорное управление\nclick Бой");
         Assert.True(SettingsData.TouchUI);
         GarageData.PlayerName = "Пальчик";
         GarageData.Selected = 12;               // ИС-1
@@ -451,7 +451,9 @@ public class BattleControlTests
         Rect x = Engine.LastGui.First(g => g.Text == "X дв.").Rect;
         run.Do($"clickat {x.center.x} {x.center.y}");                // no fingers: the mouse is one
         Assert.False(Gm.PlayerDrive.MegaMode);
-        Tap(run, "R");
+        // R by mouse: the hangar opens a frame later, so the same click doesn't press a hangar button
+        Rect r = Engine.LastGui.First(g => g.Text == "R").Rect;
+        run.Do($"clickat {r.center.x} {r.center.y}");
         Assert.Equal(GameManager.Mode.Hangar, Gm.CurrentMode);
         Assert.Empty(Engine.Exceptions);
     }
