@@ -101,7 +101,7 @@ public class TurretController : MonoBehaviour
     /// <summary>
     /// Minus one means the weapon has no magazine.
     /// </summary>
-    public int AmmoLeft => Magazine ? ammo : (-1);
+    public int AmmoLeft => Magazine ? ammo : -1;
     public int MagCapacity => MagSize;
     public float Heat => heat;
 
@@ -125,22 +125,22 @@ public class TurretController : MonoBehaviour
     /// Heat stretches the cooldown by up to 80%; with fireCooldown 1.3 and heat 0.5 the wait
     /// becomes 1.3 * 1.4 = 1.82 seconds.
     /// </summary>
-    private float Cooldown => fireCooldown * ((modules != null) ? modules.ReloadMul : 1f) * (1f + heat * 0.8f);
+    private float Cooldown => fireCooldown * (modules != null ? modules.ReloadMul : 1f) * (1f + heat * 0.8f);
     private bool Magazine => doubleBarrel || drum;
     /// <summary>
     /// A double barrel always holds two rounds, one per barrel.
     /// </summary>
     private int MagSize => drum ? drumSize : 2;
-    private float MagReload => ((!drum) ? doubleReloadTime : drumReload) * ((modules != null) ? modules.ReloadMul : 1f);
+    private float MagReload => (drum ? drumReload : doubleReloadTime) * (modules != null ? modules.ReloadMul : 1f);
     private float MagInterShot => drum ? drumInterShot : doubleInterShot;
     private void Start()
     {
-        lookYaw = ((turret != null) ? turret.eulerAngles.y : 0f);
+        lookYaw = turret != null ? turret.eulerAngles.y : 0f;
         tankAudio = GetComponent<TankAudio>();
         modules = GetComponent<TankModules>();
         crew = GetComponent<TankCrew>();
         // Sized here and not at the field so the inspector's drumSize and barrel flags apply.
-        ammo = (Magazine ? MagSize : 1);
+        ammo = Magazine ? MagSize : 1;
         lookSensitivity = SettingsData.AimFactor;
         sightSensitivity = SettingsData.ScopeFactor;
     }
@@ -153,9 +153,9 @@ public class TurretController : MonoBehaviour
 
     private void Update()
     {
-        GameManager instance = GameManager.Instance;
+        GameManager gm = GameManager.Instance;
         // Outside play the cursor is freed, the flame jet hidden, and heat, aim and fire all stay frozen.
-        if (instance != null && !instance.IsPlaying)
+        if (gm != null && !gm.IsPlaying)
         {
             ReleaseCursor();
             if (flameJet != null) flameJet.SetActive(false);
@@ -175,7 +175,7 @@ public class TurretController : MonoBehaviour
         {
             // Entering the sight always lands at or above sightThreshold so IsSighting turns true
             // even if the threshold is set above 0.7.
-            zoom01 = (IsSighting ? 0f : Mathf.Max(sightThreshold, 0.7f));
+            zoom01 = IsSighting ? 0f : Mathf.Max(sightThreshold, 0.7f);
         }
         float scroll = TankInput.Scroll();
         if (Mathf.Abs(scroll) > 0.0001f)
@@ -186,16 +186,15 @@ public class TurretController : MonoBehaviour
         {
             ToggleLock();
         }
-        bool isSighting = IsSighting;
         // The cursor is locked every frame, except while touch input is active.
-        if ((TankInput.Touch == null || !TankInput.Touch.Active))
+        if (TankInput.Touch == null || !TankInput.Touch.Active)
         {
             Cursor.lockState = CursorLockMode.Locked;
             Cursor.visible = false;
         }
         // At full zoom the sight sensitivity drops to 40% so aim stays fine under 7.5x
         // magnification.
-        float sensitivity = (isSighting ? (sightSensitivity * Mathf.Lerp(1f, 0.4f, zoom01)) : lookSensitivity);
+        float sensitivity = IsSighting ? sightSensitivity * Mathf.Lerp(1f, 0.4f, zoom01) : lookSensitivity;
         lookYaw += TankInput.LookX() * sensitivity;
         float pitchInput = TankInput.LookY() * sensitivity;
         // A lock overrides the horizontal look input but leaves pitch to the player; dead or
@@ -214,18 +213,18 @@ public class TurretController : MonoBehaviour
                 // Skips near-overhead targets, where Atan2 of a tiny vector would jerk the yaw.
                 if (toTarget.sqrMagnitude > 0.01f)
                 {
-                    lookYaw = Mathf.Atan2(toTarget.x, toTarget.z) * 57.29578f;
+                    lookYaw = Mathf.Atan2(toTarget.x, toTarget.z) * Mathf.Rad2Deg;
                 }
             }
         }
         if (yawLimit > 0f)
         {
-            float baseYaw = ((owner != null) ? owner.transform.eulerAngles.y : base.transform.eulerAngles.y);
+            float baseYaw = owner != null ? owner.transform.eulerAngles.y : transform.eulerAngles.y;
             // DeltaAngle keeps the clamp correct across the 0/360 wrap; with hull 350, look 20 and
             // limit 15, the offset is 30 and yaw becomes 365.
-            lookYaw = baseYaw + Mathf.Clamp(Mathf.DeltaAngle(baseYaw, lookYaw), 0f - yawLimit, yawLimit);
+            lookYaw = baseYaw + Mathf.Clamp(Mathf.DeltaAngle(baseYaw, lookYaw), -yawLimit, yawLimit);
         }
-        gunElevation = Mathf.Clamp(gunElevation + pitchInput, 0f - minDepression, maxElevation);
+        gunElevation = Mathf.Clamp(gunElevation + pitchInput, -minDepression, maxElevation);
         // The camera tilts against the gun, so raising the gun 10 degrees gives a camera pitch of
         // 8, then clamped to camPitchMin..camPitchMax.
         camPitch = Mathf.Clamp(18f - gunElevation, camPitchMin, camPitchMax);
@@ -261,11 +260,11 @@ public class TurretController : MonoBehaviour
             Collider jetCollider = flameJet.GetComponent<Collider>();
             if (jetCollider != null)
             {
-                Object.Destroy(jetCollider);
+                Destroy(jetCollider);
             }
             flameJet.name = "FlameJet";
             flameJet.GetComponent<Renderer>().material = Mats.Emissive(new Color(1f, 0.5f, 0.12f), 2.5f);
-            flameJet.SetActive(value: false);
+            flameJet.SetActive(false);
         }
         flameJet.SetActive(firing);
         if (!firing || muzzle == null)
@@ -277,12 +276,11 @@ public class TurretController : MonoBehaviour
         flameJet.transform.position = muzzle.position + muzzle.forward * (flameRange * 0.5f);
         flameJet.transform.rotation = Quaternion.LookRotation(muzzle.forward);
         flameJet.transform.localScale = new Vector3(1.8f, 1.8f, flameRange);
-        RaycastHit hitInfo;
-        if (Physics.SphereCast(muzzle.position, 1.2f, muzzle.forward, out hitInfo, flameRange))
+        if (Physics.SphereCast(muzzle.position, 1.2f, muzzle.forward, out RaycastHit hit, flameRange))
         {
-            Health health = hitInfo.collider.GetComponentInParent<Health>();
-            // Team 0 is never damaged here, and neither is an already dead target.
-            if (health != null && health.team != 0 && health.current > 0f)
+            Health health = hit.collider.GetComponentInParent<Health>();
+            // The player's own team is never damaged here, and neither is an already dead target.
+            if (health != null && health.team != Team.Player && health.current > 0f)
             {
                 health.TakeDamage(flameDamage * Time.deltaTime);
             }
@@ -309,12 +307,11 @@ public class TurretController : MonoBehaviour
             }
             return;
         }
-        bool fireHeld = TankInput.FireHeld();
         if (TankInput.FireDown())
         {
             FireOne();
         }
-        else if (fireHeld && Time.time - lastFireTime >= MagInterShot)
+        else if (TankInput.FireHeld() && Time.time - lastFireTime >= MagInterShot)
         {
             FireOne();
         }
@@ -324,7 +321,7 @@ public class TurretController : MonoBehaviour
     {
         // Barrels take turns, with the first shot from muzzle; with no muzzle2 every shot uses
         // muzzle.
-        Transform muzzle = ((!doubleBarrel || nextBarrel || !(muzzle2 != null)) ? this.muzzle : muzzle2);
+        Transform barrel = !doubleBarrel || nextBarrel || muzzle2 == null ? muzzle : muzzle2;
         nextBarrel = !nextBarrel;
         ammo--;
         lastFireTime = Time.time;
@@ -333,15 +330,15 @@ public class TurretController : MonoBehaviour
             tankAudio.PlayShot();
         }
         // Spread grows with heat, up to 4 at full heat.
-        Projectile.Fire(muzzle, Team.Player, owner, Random.Range(damageMin, damageMax), projectileSpeed, ShellInfo.Tracer(Shell), heat * 4f, Shell);
+        Projectile.Fire(barrel, Team.Player, owner, Random.Range(damageMin, damageMax), projectileSpeed, ShellInfo.Tracer(Shell), heat * 4f, Shell);
         // Each shot adds 0.18 heat, capped at 1, so about six quick shots reach full heat.
         heat = Mathf.Min(1f, heat + 0.18f);
     }
 
     private void ApplyAim()
     {
-        float turretMul = ((modules != null) ? modules.TurretMul : 1f);
-        float gunMul = ((modules != null) ? modules.GunMul : 1f);
+        float turretMul = modules != null ? modules.TurretMul : 1f;
+        float gunMul = modules != null ? modules.GunMul : 1f;
         if (turret != null)
         {
             // Module multipliers scale traverse and elevation speed in degrees per second.
@@ -350,7 +347,7 @@ public class TurretController : MonoBehaviour
         if (gun != null)
         {
             // Negative X pitches the gun up, so positive gunElevation means raised.
-            gun.localRotation = Quaternion.RotateTowards(gun.localRotation, Quaternion.Euler(0f - gunElevation, 0f, 0f), gunPitchSpeed * gunMul * Time.deltaTime);
+            gun.localRotation = Quaternion.RotateTowards(gun.localRotation, Quaternion.Euler(-gunElevation, 0f, 0f), gunPitchSpeed * gunMul * Time.deltaTime);
         }
     }
 
@@ -380,13 +377,12 @@ public class TurretController : MonoBehaviour
         {
             return;
         }
-        RaycastHit hitInfo;
-        // Locks whatever lies under screen centre within 600 units, only if it is a living,
-        // non-team-0 Health.
-        if (Physics.Raycast(cam.ScreenPointToRay(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f)), out hitInfo, 600f))
+        // Locks whatever lies under screen centre within 600 units, only if it is a living Health
+        // outside the player's team.
+        if (Physics.Raycast(cam.ScreenPointToRay(new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f)), out RaycastHit hit, 600f))
         {
-            Health health = hitInfo.collider.GetComponentInParent<Health>();
-            if (health != null && health.team != 0 && health.current > 0f)
+            Health health = hit.collider.GetComponentInParent<Health>();
+            if (health != null && health.team != Team.Player && health.current > 0f)
             {
                 lockTarget = health.transform;
             }
