@@ -9,7 +9,7 @@ public static class Weather
     public static void Roll()
     {
         // The int Range excludes the top, so this picks among the first four WeatherKind values.
-        Current = (WeatherKind)UnityEngine.Random.Range(0, 4);
+        Current = (WeatherKind)Random.Range(0, 4);
     }
     public static float VisibilityMul => Current switch
     {
@@ -35,23 +35,23 @@ public static class Weather
         switch (Current)
         {
             case WeatherKind.Fog:
-                if (sun != null) { sun.color = new UnityEngine.Color(0.85f, 0.86f, 0.88f); sun.intensity = 0.7f; }
-                UnityEngine.RenderSettings.ambientLight = new UnityEngine.Color(0.55f, 0.56f, 0.58f);
-                SetFog(true, new UnityEngine.Color(0.72f, 0.74f, 0.77f), 0.018f);
+                if (sun != null) { sun.color = new Color(0.85f, 0.86f, 0.88f); sun.intensity = 0.7f; }
+                RenderSettings.ambientLight = new Color(0.55f, 0.56f, 0.58f);
+                SetFog(true, new Color(0.72f, 0.74f, 0.77f), 0.018f);
                 break;
             case WeatherKind.Night:
-                if (sun != null) { sun.color = new UnityEngine.Color(0.55f, 0.62f, 0.8f); sun.intensity = 0.35f; }
-                UnityEngine.RenderSettings.ambientLight = new UnityEngine.Color(0.16f, 0.18f, 0.24f);
-                SetFog(true, new UnityEngine.Color(0.05f, 0.06f, 0.1f), 0.012f);
+                if (sun != null) { sun.color = new Color(0.55f, 0.62f, 0.8f); sun.intensity = 0.35f; }
+                RenderSettings.ambientLight = new Color(0.16f, 0.18f, 0.24f);
+                SetFog(true, new Color(0.05f, 0.06f, 0.1f), 0.012f);
                 break;
             case WeatherKind.Rain:
-                if (sun != null) { sun.color = new UnityEngine.Color(0.7f, 0.72f, 0.76f); sun.intensity = 0.6f; }
-                UnityEngine.RenderSettings.ambientLight = new UnityEngine.Color(0.4f, 0.42f, 0.46f);
-                SetFog(true, new UnityEngine.Color(0.5f, 0.52f, 0.56f), 0.01f);
+                if (sun != null) { sun.color = new Color(0.7f, 0.72f, 0.76f); sun.intensity = 0.6f; }
+                RenderSettings.ambientLight = new Color(0.4f, 0.42f, 0.46f);
+                SetFog(true, new Color(0.5f, 0.52f, 0.56f), 0.01f);
                 break;
             default:
-                if (sun != null) { sun.color = new UnityEngine.Color(1f, 0.96f, 0.84f); sun.intensity = 1.1f; }
-                UnityEngine.RenderSettings.ambientLight = new UnityEngine.Color(0.45f, 0.47f, 0.5f);
+                if (sun != null) { sun.color = new Color(1f, 0.96f, 0.84f); sun.intensity = 1.1f; }
+                RenderSettings.ambientLight = new Color(0.45f, 0.47f, 0.5f);
                 // Clear turns fog off; colour and density stay as before but are unused.
                 SetFog(false, default, 0f);
                 break;
@@ -81,14 +81,14 @@ public static class Weather
     }
     private static void SetFog(bool on, Color c, float density)
     {
-        UnityEngine.RenderSettings.fog = on;
+        RenderSettings.fog = on;
         if (on)
         {
-            UnityEngine.RenderSettings.fogColor = c;
+            RenderSettings.fogColor = c;
             // Exponential squared fog, so densities like 0.018 thin visibility sharply with
             // distance.
-            UnityEngine.RenderSettings.fogMode = FogMode.ExponentialSquared;
-            UnityEngine.RenderSettings.fogDensity = density;
+            RenderSettings.fogMode = FogMode.ExponentialSquared;
+            RenderSettings.fogDensity = density;
         }
     }
 }
@@ -99,7 +99,7 @@ public static class Wreck
     /// Turns a destroyed tank into a dark, freely falling physics body that is removed after 45
     /// seconds.
     /// </summary>
-    public static void Make(UnityEngine.GameObject tank)
+    public static void Make(GameObject tank)
     {
         // Only scripts on the root object stop; those on children keep running.
         foreach (MonoBehaviour mb in tank.GetComponents<MonoBehaviour>())
@@ -112,18 +112,18 @@ public static class Wreck
         }
         foreach (Renderer r in tank.GetComponentsInChildren<Renderer>())
         {
-            r.material = Mats.Lit(new UnityEngine.Color(0.07f, 0.07f, 0.08f));
+            r.material = Mats.Lit(new Color(0.07f, 0.07f, 0.08f));
         }
-        UnityEngine.Rigidbody body = tank.GetComponent<UnityEngine.Rigidbody>();
+        Rigidbody body = tank.GetComponent<Rigidbody>();
         if (body != null)
         {
             body.isKinematic = false;
             body.useGravity = true;
             // All constraints are cleared so the wreck can tip and roll.
-            body.constraints = UnityEngine.RigidbodyConstraints.None;
+            body.constraints = RigidbodyConstraints.None;
             body.linearDamping = 0.6f;
             body.angularDamping = 0.8f;
         }
-        UnityEngine.Object.Destroy(tank, 45f);
+        Object.Destroy(tank, 45f);
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine, written for this project: input fed by the start program and IMGUI that records what it draws.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
