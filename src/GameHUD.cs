@@ -25,14 +25,14 @@ public class GameHUD : MonoBehaviour
 
     void Update()
     {
-        var abs = GameManager.Instance;
+        var gm = GameManager.Instance;
         // This duplicates ToggleMap, so the key works only in battle while callers can toggle at
         // any time.
-        if (abs != null && abs.CurrentMode == GameManager.Mode.Battle && Input.GetKeyDown(KeyCode.M))
+        if (gm != null && gm.CurrentMode == GameManager.Mode.Battle && Input.GetKeyDown(KeyCode.M))
             bigMap = !bigMap;
 
         // Concussion (close hits with a thick shell) + glass cracks.
-        var ph = abs != null ? abs.PlayerHealth : null;
+        var ph = gm != null ? gm.PlayerHealth : null;
         // The player's Health can be swapped, for example on respawn, so the handler is moved from
         // the old instance to the new one. Without this, hits would stop registering or old tanks
         // would keep feeding the effect.
@@ -296,29 +296,29 @@ public class GameHUD : MonoBehaviour
         {
             Fill(new Rect(0f, 0f, Screen.width, Screen.height), new Color(0f, 0f, 0f, 0.6f));
             float pw = 380f, ph = 200f;
-            float px = (Screen.width - pw) * 0.5f, py0 = (Screen.height - ph) * 0.5f;
-            Fill(new Rect(px, py0, pw, ph), new Color(0.12f, 0.16f, 0.13f, 0.97f));
+            float px = (Screen.width - pw) * 0.5f, py = (Screen.height - ph) * 0.5f;
+            Fill(new Rect(px, py, pw, ph), new Color(0.12f, 0.16f, 0.13f, 0.97f));
             // Button tints change backgroundColor, so the previous value is restored after both
             // branches.
             Color prevBg = GUI.backgroundColor;
             if (!confirmExit)
             {
-                GUI.Label(new Rect(px, py0 + 16, pw, 40), "ПАУЗА", center);
+                GUI.Label(new Rect(px, py + 16, pw, 40), "ПАУЗА", center);
                 GUI.backgroundColor = new Color(0.95f, 0.55f, 0.12f);
-                if (GUI.Button(new Rect(px + 50, py0 + 80, pw - 100, 44), "← Выход в ангар"))
+                if (GUI.Button(new Rect(px + 50, py + 80, pw - 100, 44), "← Выход в ангар"))
                     confirmExit = true;
                 GUI.backgroundColor = new Color(0.30f, 0.60f, 0.30f);
-                if (GUI.Button(new Rect(px + 50, py0 + 132, pw - 100, 40), "Продолжить (Esc)"))
+                if (GUI.Button(new Rect(px + 50, py + 132, pw - 100, 40), "Продолжить (Esc)"))
                     gm.Resume();
             }
             else
             {
-                GUI.Label(new Rect(px, py0 + 18, pw, 40), "Выйти в ангар?", center);
+                GUI.Label(new Rect(px, py + 18, pw, 40), "Выйти в ангар?", center);
                 GUI.backgroundColor = new Color(0.85f, 0.25f, 0.20f);
-                if (GUI.Button(new Rect(px + 40, py0 + 90, 140, 56), "Да"))
+                if (GUI.Button(new Rect(px + 40, py + 90, 140, 56), "Да"))
                 { confirmExit = false; gm.RequestExitToHangar(); }
                 GUI.backgroundColor = new Color(0.30f, 0.60f, 0.30f);
-                if (GUI.Button(new Rect(px + pw - 180, py0 + 90, 140, 56), "Нет"))
+                if (GUI.Button(new Rect(px + pw - 180, py + 90, 140, 56), "Нет"))
                     confirmExit = false;
             }
             GUI.backgroundColor = prevBg;
@@ -511,8 +511,8 @@ public class GameHUD : MonoBehaviour
     {
         float cx = Screen.width / 2f, cy = Screen.height / 2f;
         // The clamp keeps a stale or out-of-range selection from indexing outside TankStats.All.
-        var tankCatalog = TankStats.All[Mathf.Clamp(GarageData.Selected, 0, GarageData.TankCount - 1)];
-        Color color = SettingsData.CrosshairCol(tankCatalog.premium);
+        var selected = TankStats.All[Mathf.Clamp(GarageData.Selected, 0, GarageData.TankCount - 1)];
+        Color color = SettingsData.CrosshairCol(selected.premium);
         color.a = 0.85f;
         // Any unknown style value falls back to the classic plus.
         switch (SettingsData.CrosshairStyle)

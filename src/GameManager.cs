@@ -325,23 +325,23 @@ public class GameManager : MonoBehaviour
     // player's own base. See Flag.
     void SetupCaptureFlag()
     {
-        Vector3 islandBase = new Vector3(0f, 0f, 50f);
+        Vector3 enemyBase = new Vector3(0f, 0f, 50f);
         // The own base is set again here so the flag's capture point and the marker always agree
         // with this value.
         ctfOwnBase = new Vector3(0f, 0f, -50f);
         BaseMarker(ctfOwnBase, new Color(0.3f, 0.8f, 0.4f));
-        BaseMarker(islandBase, new Color(0.9f, 0.3f, 0.25f));
+        BaseMarker(enemyBase, new Color(0.9f, 0.3f, 0.25f));
 
         for (int i = 0; i < 3; i++)
             SpawnAI(ctfOwnBase + new Vector3(-10f + i * 10f, 0f, 8f), Team.Player, PlatoonName(i));
         for (int i = 0; i < 4; i++)
-            SpawnAI(islandBase + new Vector3(-15f + i * 10f, 0f, -8f), Team.Enemy);
+            SpawnAI(enemyBase + new Vector3(-15f + i * 10f, 0f, -8f), Team.Enemy);
 
         GameObject flagGo = new GameObject("EnemyFlag");
         Flag flag = flagGo.AddComponent<Flag>();
         // The flag sits at terrain height at the enemy base; the player's base is its capture
         // point.
-        flag.homePos = new Vector3(islandBase.x, MapBuilder.Height(islandBase.x, islandBase.z), islandBase.z);
+        flag.homePos = new Vector3(enemyBase.x, MapBuilder.Height(enemyBase.x, enemyBase.z), enemyBase.z);
         flag.captureBase = ctfOwnBase;
         flag.OnCaptured = () => EndBattle(true, 300, "ФЛАГ ЗАХВАЧЕН!");
 

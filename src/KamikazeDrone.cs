@@ -132,15 +132,15 @@ public class KamikazeDrone : MonoBehaviour
         body.GetComponent<Renderer>().material = Mats.Lit(new Color(0.2f, 0.05f, 0.05f));
         for (int i = 0; i < 4; i++)
         {
-            var rot = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
-            Destroy(rot.GetComponent<Collider>());
-            rot.name = "Rotor";
-            rot.transform.SetParent(transform, false);
+            var rotor = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+            Destroy(rotor.GetComponent<Collider>());
+            rotor.name = "Rotor";
+            rotor.transform.SetParent(transform, false);
             // The four rotors are offset by 45 degrees, so they sit on the diagonals.
             float a = i * Mathf.PI * 0.5f + Mathf.PI * 0.25f;
-            rot.transform.localPosition = new Vector3(Mathf.Cos(a) * 0.7f, 0.15f, Mathf.Sin(a) * 0.7f);
-            rot.transform.localScale = new Vector3(0.6f, 0.03f, 0.6f);
-            rot.GetComponent<Renderer>().material = Mats.Emissive(new Color(1f, 0.4f, 0.2f), 1.4f);
+            rotor.transform.localPosition = new Vector3(Mathf.Cos(a) * 0.7f, 0.15f, Mathf.Sin(a) * 0.7f);
+            rotor.transform.localScale = new Vector3(0.6f, 0.03f, 0.6f);
+            rotor.GetComponent<Renderer>().material = Mats.Emissive(new Color(1f, 0.4f, 0.2f), 1.4f);
         }
     }
 }

@@ -714,7 +714,7 @@ public static class MapBuilder
         float scale = Random.Range(0.9f, 1.5f);
         GameObject c = new GameObject("Cactus");
         c.transform.position = basePos;
-        Color mats = new Color(0.22f, 0.45f, 0.22f) * Random.Range(0.85f, 1.10f);
+        Color green = new Color(0.22f, 0.45f, 0.22f) * Random.Range(0.85f, 1.10f);
 
         GameObject trunk = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
         Object.Destroy(trunk.GetComponent<Collider>());
@@ -722,7 +722,7 @@ public static class MapBuilder
         trunk.transform.SetParent(c.transform, false);
         trunk.transform.localPosition = new Vector3(0f, 1.4f * scale, 0f);
         trunk.transform.localScale = new Vector3(0.5f * scale, 1.4f * scale, 0.5f * scale);
-        trunk.GetComponent<Renderer>().material = Mat(mats);
+        trunk.GetComponent<Renderer>().material = Mat(green);
 
         int arms = Random.Range(1, 3); // 1 or 2 arms.
         for (int i = 0; i < arms; i++)
@@ -735,7 +735,7 @@ public static class MapBuilder
             arm.transform.localPosition = new Vector3(0.45f * scale * side, 1.7f * scale, 0f);
             arm.transform.localEulerAngles = new Vector3(0f, 0f, 35f * side);
             arm.transform.localScale = new Vector3(0.28f * scale, 0.7f * scale, 0.28f * scale);
-            arm.GetComponent<Renderer>().material = Mat(mats);
+            arm.GetComponent<Renderer>().material = Mat(green);
         }
 
         // Trunk collider covers the whole cactus so nobody drives through it.

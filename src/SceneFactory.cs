@@ -87,10 +87,10 @@ public static class SceneFactory
 
         // GarageData.Selected must be a valid key of TankStats.All, or this lookup fails before
         // the hangar tank exists.
-        var stats2 = TankStats.All[GarageData.Selected];
+        var stats = TankStats.All[GarageData.Selected];
         Color hangarArmor = new Color(0.22f, 0.30f, 0.16f);
         var tank = BuildT34(Vector3.zero, "HangarTank", hangarArmor, new Color(0.24f, 0.32f, 0.18f), true, false,
-            stats2.wheeled, stats2.doubleBarrel, stats2.artillery, stats2.tankDestroyer);
+            stats.wheeled, stats.doubleBarrel, stats.artillery, stats.tankDestroyer);
         // The display tank is made kinematic so physics cannot move it while HangarSpin rotates
         // it.
         var rb = tank.root.GetComponent<Rigidbody>();
@@ -107,25 +107,25 @@ public static class SceneFactory
 
         RenderSettings.ambientLight = new Color(0.5f, 0.52f, 0.58f);
 
-        var cam2 = Camera.main;
-        if (cam2 == null)
+        var cam = Camera.main;
+        if (cam == null)
         {
             var camGo = new GameObject("MainCamera") { tag = "MainCamera" };
-            cam2 = camGo.AddComponent<Camera>();
+            cam = camGo.AddComponent<Camera>();
         }
-        if (cam2.GetComponent<AudioListener>() == null) cam2.gameObject.AddComponent<AudioListener>();
+        if (cam.GetComponent<AudioListener>() == null) cam.gameObject.AddComponent<AudioListener>();
         // Strip any leftover combat camera components.
-        foreach (var tcf in cam2.GetComponents<TankCameraFollow>())
+        foreach (var tcf in cam.GetComponents<TankCameraFollow>())
             Kill(tcf);
         // Static camera framing the tank in the lot.
-        cam2.transform.position = new Vector3(5.2f, 3.5f, -8f);
+        cam.transform.position = new Vector3(5.2f, 3.5f, -8f);
         // The camera aims at a point 0.6 above the pad centre, roughly the hull of the display
         // tank.
-        cam2.transform.rotation = Quaternion.LookRotation(new Vector3(0f, 0.6f, 0f) - cam2.transform.position);
-        cam2.fieldOfView = 46f;
+        cam.transform.rotation = Quaternion.LookRotation(new Vector3(0f, 0.6f, 0f) - cam.transform.position);
+        cam.fieldOfView = 46f;
         // A solid sky colour replaces the skybox, so the lot appears against plain blue.
-        cam2.clearFlags = CameraClearFlags.SolidColor;
-        cam2.backgroundColor = new Color(0.45f, 0.72f, 0.96f);
+        cam.clearFlags = CameraClearFlags.SolidColor;
+        cam.backgroundColor = new Color(0.45f, 0.72f, 0.96f);
     }
 
     // Low-poly tree: cylinder trunk with overlapping leaf spheres, flat and saturated.
@@ -440,16 +440,16 @@ public static class SceneFactory
         box.size = new Vector3(2.4f, 1.4f, 4.3f);
         // Gravity is off and no axes are constrained, so height and tilt come entirely from
         // whatever code moves the tank; the lowered centre of mass damps rolling under forces.
-        var body2 = root.AddComponent<Rigidbody>();
-        body2.mass = 60f;
-        body2.linearDamping = 1.2f;
-        body2.angularDamping = 8f;
-        body2.useGravity = false;
-        body2.constraints = RigidbodyConstraints.None;
+        var rb = root.AddComponent<Rigidbody>();
+        rb.mass = 60f;
+        rb.linearDamping = 1.2f;
+        rb.angularDamping = 8f;
+        rb.useGravity = false;
+        rb.constraints = RigidbodyConstraints.None;
         // A centre of mass at y = -0.4 sits below the hull centre, which resists tipping when the
         // tank turns or is hit.
-        body2.centerOfMass = new Vector3(0f, -0.4f, 0f);
-        body2.interpolation = RigidbodyInterpolation.Interpolate;
+        rb.centerOfMass = new Vector3(0f, -0.4f, 0f);
+        rb.interpolation = RigidbodyInterpolation.Interpolate;
 
         return new TankRig
         {

@@ -59,8 +59,8 @@ public class TankController : MonoBehaviour
 
     void Update()
     {
-        var gmm = GameManager.Instance;
-        if (gmm != null && !gmm.IsPlaying) return;
+        var gm = GameManager.Instance;
+        if (gm != null && !gm.IsPlaying) return;
         if (Input.GetKeyDown(KeyCode.X)) ToggleMode();
     }
 

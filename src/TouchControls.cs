@@ -58,8 +58,8 @@ public class TouchControls : MonoBehaviour
     bool InLookZone(Vector2 g) => g.x >= Screen.width * 0.42f && g.x < Screen.width - 175f * Ui
         && !FireRect.Contains(g);
 
-    struct P { public int id; public Vector2 g; public bool began, ended; }
-    readonly List<P> pts = new List<P>();
+    struct TouchPoint { public int id; public Vector2 g; public bool began, ended; }
+    readonly List<TouchPoint> pts = new List<TouchPoint>();
 
     /// <summary>Пальцы через Input.touches; без касаний — ЛКМ как один палец.</summary>
     void Gather()
@@ -72,7 +72,7 @@ public class TouchControls : MonoBehaviour
                 var t = Input.GetTouch(k);
                 // Y is flipped because touch positions count from the bottom, while GUI rects
                 // count from the top. Zones and buttons are tested in GUI coordinates.
-                pts.Add(new P { id = t.fingerId,
+                pts.Add(new TouchPoint { id = t.fingerId,
                     g = new Vector2(t.position.x, Screen.height - t.position.y),
                     began = t.phase == TouchPhase.Began,
                     ended = t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled });
@@ -84,7 +84,7 @@ public class TouchControls : MonoBehaviour
         // The mouse-up frame is included so the ended pass can release a joystick or aim drag held
         // by the mouse, which uses id -1.
         if (Input.GetMouseButton(0) || Input.GetMouseButtonUp(0))
-            pts.Add(new P { id = -1,
+            pts.Add(new TouchPoint { id = -1,
                 g = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y),
                 began = Input.GetMouseButtonDown(0), ended = Input.GetMouseButtonUp(0) });
     }
