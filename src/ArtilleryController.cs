@@ -197,7 +197,7 @@ public class ArtilleryController : MonoBehaviour {
         var right = Vector3.Cross(Vector3.up, inA.normalized);
         aimPoint += (right * TankInput.LookX() + inA.normalized * TankInput.LookY()) * aimSpeed;
         // The aim point is kept within ±85 on x and z, just outside the boss's ±83 limit.
-        aimPoint.x = Mathf.Clamp(aimPoint.x, -85f, 85f); aimPoint.z = Mathf.Clamp(aimPoint.z, -85f, 85f);
+        aimPoint.x = Mathf.Clamp(aimPoint.x, -MapBuilder.PLAY, MapBuilder.PLAY); aimPoint.z = Mathf.Clamp(aimPoint.z, -MapBuilder.PLAY, MapBuilder.PLAY);
         var toAim = aimPoint - own; toAim.y = 0f;
         float dist = toAim.magnitude;
         if (dist > 0.5f) {

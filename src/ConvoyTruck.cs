@@ -47,8 +47,8 @@ public class ConvoyTruck : MonoBehaviour
         move.z = Mathf.Clamp(move.z, -lim, lim);
         Vector3 n; float h;
         TankPhysics.SampleGround(move, out n, out h);
-        // Height is snapped to the sampled ground plus 0.5, since gravity is off.
-        move.y = h + 0.5f;
+        // Height is snapped to the sampled ground plus the hover height, since gravity is off.
+        move.y = h + TankPhysics.Hover;
         rb.MovePosition(move);
 
         float desYaw = Mathf.Atan2(dir.x, dir.z) * Mathf.Rad2Deg;

@@ -68,8 +68,8 @@ public class EnemyAI : MonoBehaviour
         moved.x = Mathf.Clamp(moved.x, -clampLimit, clampLimit);
         moved.z = Mathf.Clamp(moved.z, -clampLimit, clampLimit);
         TankPhysics.SampleGround(moved, out Vector3 gn, out float gh);
-        // The hull rides 0.5 above the sampled ground height.
-        moved.y = gh + 0.5f;
+        // The hull rides at hover height above the sampled ground.
+        moved.y = gh + TankPhysics.Hover;
         rb.MovePosition(moved);
         // Tilt toward the ground normal is capped at 360 degrees per second so slope changes do
         // not snap the hull.

@@ -464,7 +464,7 @@ public class GameHUD : MonoBehaviour
 
         // The map assumes the field spans ±85 world units around the origin, not around the
         // player. Tanks beyond that are pinned to the border by Clamp01.
-        const float extent = 85f;
+        const float extent = MapBuilder.PLAY;
         // Recon overrides the fog. Either a dead radio or a downed commander triggers it.
         bool fog = !gm.ReconActive && (
             (gm.PlayerModules != null && gm.PlayerModules.RadioDead) ||

@@ -239,7 +239,7 @@ public class GameManager : MonoBehaviour
         if (EnemiesAlive <= 0 && !GameOver)
         {
             int m = GarageData.RewardMult;
-            GarageData.AddCoins(100 * m);
+            GarageData.AddCoins(GarageData.CoinsPerWave * m);
             GarageData.AddXp(100 * m);
             Invoke(nameof(NextWave), 2.5f);
         }
@@ -469,7 +469,7 @@ public class GameManager : MonoBehaviour
         {
             int coins = CurrentGame switch
             {
-                GameMode.TeamBattle => 200,
+                GameMode.TeamBattle => GarageData.CoinsPerTeamBattle,
                 GameMode.Boss => 250,
                 GameMode.Hunt => 300,
                 GameMode.Destroy => CurrentGame == GameMode.Destroy ? 300 : 200,
@@ -559,7 +559,7 @@ public class GameManager : MonoBehaviour
                 ResultText += WinStreakBonus();
                 // Crew skill grows only while it is below 0.5, so it tops out at the first step
                 // that reaches or passes 0.5.
-                if (GarageData.CrewSkill < 0.5f)
+                if (GarageData.CrewSkill < GarageData.CrewSkillMax)
                 {
                     GarageData.AddCrewSkill();
                     ResultText += $"\nЭкипаж: +{GarageData.CrewPercent}% к опыту бойцов";
@@ -607,7 +607,7 @@ public class GameManager : MonoBehaviour
                 // A tie in surviving tanks counts as a player win; both counts include tanks from
                 // every source registered under each team.
                 bool winP = TankRegistry.CountAlive(Team.Player) >= TankRegistry.CountAlive(Team.Enemy);
-                EndBattle(winP, winP ? 200 : 0, winP ? "ПОБЕДА по времени" : "ПОРАЖЕНИЕ по времени");
+                EndBattle(winP, winP ? GarageData.CoinsPerTeamBattle : 0, winP ? "ПОБЕДА по времени" : "ПОРАЖЕНИЕ по времени");
                 break;
             }
             case GameMode.Hide:

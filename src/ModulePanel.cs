@@ -79,9 +79,9 @@ public class ModulePanel : MonoBehaviour
             ttl.normal.textColor = Color.white;
         }
         TankStats st = TankStats.All[GarageData.Selected];
-        // Screen.height - 252 equals Screen.height - PB - PH, so this IMGUI rectangle (measured
-        // from the top) covers the same area as the camera viewport (measured from the bottom).
-        float panelTop = Screen.height - 252f, footY = Screen.height - PB, cx = 113f;
+        // This IMGUI rectangle (measured from the top) covers the same area as the camera viewport
+        // (measured from the bottom).
+        float panelTop = Screen.height - PB - PH, footY = Screen.height - PB, cx = 113f;
 
         Frame(new Rect(PX, panelTop, PW, PH), new Color(0.5f, 0.55f, 0.6f, 0.8f));
         GUI.Label(new Rect(PX, panelTop - 16, PW, 16), "МОДУЛИ — " + st.display, ttl);

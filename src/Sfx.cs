@@ -41,8 +41,7 @@ public static class Sfx
         float[] data = new float[samples];
         for (int i = 0; i < samples; i++)
         {
-            // This divisor must match Freq, or the pitch will not match the sample rate.
-            float t = i / 44100f;
+            float t = i / (float)Freq;
             float v = 0.5f * Mathf.Sin(301.5929f * t)
                     + 0.3f * Mathf.Sin(603.1858f * t)
                     + 0.2f * Mathf.Sin(452.38934f * t)
@@ -64,7 +63,7 @@ public static class Sfx
         System.Random rng = new System.Random(1337);
         for (int i = 0; i < samples; i++)
         {
-            float t = i / 44100f;
+            float t = i / (float)Freq;
             float env = Mathf.Exp(-t * 12f);
             float noise = (float)(rng.NextDouble() * 2d - 1d);
             float tone = Mathf.Sin(439.823f * t) * Mathf.Exp(-t * 8f);
@@ -83,7 +82,7 @@ public static class Sfx
         System.Random rng = new System.Random(909);
         for (int i = 0; i < samples; i++)
         {
-            float t = i / 44100f;
+            float t = i / (float)Freq;
             float env = Mathf.Exp(-t * 4.5f);
             float tone = Mathf.Sin(263.8938f * t) * Mathf.Exp(-t * 3f) + Mathf.Sin(175.9292f * t) * Mathf.Exp(-t * 2f);
             float noise = (float)(rng.NextDouble() * 2d - 1d) * Mathf.Exp(-t * 9f);

@@ -285,9 +285,7 @@ public class TouchControls : MonoBehaviour
 
     void DrawDebug()
     {
-        // This repeats the Ui formula inline: 1080 px height gives a scale of 1.5.
-        float ui = Mathf.Clamp(Screen.height / 720f, 1f, 3f);
-        var st = new GUIStyle(GUI.skin.label) { fontSize = Mathf.RoundToInt(20 * ui), fontStyle = FontStyle.Bold };
+        var st = new GUIStyle(GUI.skin.label) { fontSize = Mathf.RoundToInt(20 * Ui), fontStyle = FontStyle.Bold };
         st.normal.textColor = Color.yellow;
         string s = $"touchCount={Input.touchCount}  mouseBtn0={Input.GetMouseButton(0)}";
         if (Input.touchCount > 0)
@@ -296,6 +294,6 @@ public class TouchControls : MonoBehaviour
             s += $"\nt0=({t.position.x:0},{t.position.y:0}) phase={t.phase}";
         }
         s += $"\nFire H/D={FireHeld}/{FireDown}  Move=({MoveH:0.0},{MoveV:0.0})";
-        GUI.Label(new Rect(20f, 20f, Screen.width - 40f, 200f * ui), s, st);
+        GUI.Label(new Rect(20f, 20f, Screen.width - 40f, 200f * Ui), s, st);
     }
 }
