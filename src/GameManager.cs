@@ -472,7 +472,7 @@ public class GameManager : MonoBehaviour
                 GameMode.TeamBattle => GarageData.CoinsPerTeamBattle,
                 GameMode.Boss => 250,
                 GameMode.Hunt => 300,
-                GameMode.Destroy => CurrentGame == GameMode.Destroy ? 300 : 200,
+                GameMode.Destroy => 300,
                 _ => 150
             };
             EndBattle(true, coins, "ПОБЕДА!");
@@ -530,7 +530,7 @@ public class GameManager : MonoBehaviour
         kamikazeLeft = 0;
         Explosion.SpawnAt(h.transform.position, new Color(1f, 0.5f, 0.1f), 6f);
         Wreck.Make(h.gameObject);
-        EndBattle(false, (CurrentGame == GameMode.Boss && playerIsBoss) ? 0 : 0, "ПОРАЖЕНИЕ");
+        EndBattle(false, 0, "ПОРАЖЕНИЕ");
     }
 
     void EndBattle(bool won, int coins, string text)

@@ -25,7 +25,7 @@ public static class MapBuilder
     public static readonly List<SpeedPatch> SpeedPatches = new List<SpeedPatch>();
 
     // Speed multiplier for a position: 1 on flat ground, slower/faster on patches, slower going
-    // uphill, weather on top. TankMotor calls this.
+    // uphill, weather on top. TankController and EnemyAI call this.
     public static float TerrainSpeedMul(Vector3 pos, Vector3 fwd)
     {
         float m = 1f;

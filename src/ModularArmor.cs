@@ -7,8 +7,8 @@ using UnityEngine;
 public class ModularArmor : MonoBehaviour
 {
     /// <summary>Перезарядка ДЗ после срабатывания, секунд.</summary>
-    public float rechargeTime = 22f;   // [BALANCE]
-    /// <summary>Доля снижения осколочного урона (0..1). [BALANCE]</summary>
+    public float rechargeTime = 22f;
+    /// <summary>Доля снижения осколочного урона (0..1).</summary>
     public float splashReduction = 0.4f;
 
     float readyTime;

@@ -2,9 +2,9 @@ using UnityEngine;
 
 [RequireComponent(typeof(Camera))]
 public class TankCameraFollow : MonoBehaviour {
-    public Transform target;              // tank body (BodyPivot)
+    public Transform target;              // tank body (its root)
     public TurretController turret;       // for LookYaw / CamPitch / sight state
-    public Transform sight;               // SightPivot (only used in sighting mode)
+    public Transform sight;               // the gun's Sight point (only used in sighting mode)
 
     public float distance = 12f;          // how far back the camera sits
     public float closeDistance = 7f;      // how far back the camera sits when zoomed in

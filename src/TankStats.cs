@@ -1,6 +1,6 @@
 using UnityEngine;
 
-/// <summary>Характеристики одного танка — кладутся тактовым объектам через ApplyTo.</summary>
+/// <summary>Характеристики одного танка — кладутся танковым объектам через ApplyTo.</summary>
 public class TankStats
 {
     public string id;
@@ -50,7 +50,7 @@ public class TankStats
     public static readonly TankStats T34_85 = new TankStats
     {
         id = "t34-85", display = "Т-34-85",
-        damageMin = 200, damageMax = 256,              // стало: 200–256
+        damageMin = 200, damageMax = 256,
         speedKmh = 55f, turretTurnSpeed = 15f,
         shellSpeed = 1000f, massKg = 6000f, horsepower = 1100f,
         maxHealth = 2300f,
@@ -59,7 +59,7 @@ public class TankStats
     public static readonly TankStats IS2 = new TankStats
     {
         id = "is2", display = "ИС-2-II-2",
-        damageMin = 300, damageMax = 361,              // стало: 300–361
+        damageMin = 300, damageMax = 361,
         speedKmh = 60f, turretTurnSpeed = 8f,
         shellSpeed = 1000f, massKg = 8000f, horsepower = 1500f,
         maxHealth = 3000f, doubleBarrel = true,
