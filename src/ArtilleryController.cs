@@ -190,12 +190,12 @@ public class ArtilleryController : MonoBehaviour {
         if (cam == null) cam = Camera.main;
         if (cam == null) return;
         var own = transform.position;
-        var inA = aimPoint - own; inA.y = 0f;
+        var aimFlat = aimPoint - own; aimFlat.y = 0f;
         // If the aim point is on the tank, the hull's forward direction is used as the reference
         // axis.
-        if (inA.sqrMagnitude < 0.01f) inA = transform.forward;
-        var right = Vector3.Cross(Vector3.up, inA.normalized);
-        aimPoint += (right * TankInput.LookX() + inA.normalized * TankInput.LookY()) * aimSpeed;
+        if (aimFlat.sqrMagnitude < 0.01f) aimFlat = transform.forward;
+        var right = Vector3.Cross(Vector3.up, aimFlat.normalized);
+        aimPoint += (right * TankInput.LookX() + aimFlat.normalized * TankInput.LookY()) * aimSpeed;
         // The aim point is kept within ±85 on x and z, just outside the boss's ±83 limit.
         aimPoint.x = Mathf.Clamp(aimPoint.x, -MapBuilder.PLAY, MapBuilder.PLAY); aimPoint.z = Mathf.Clamp(aimPoint.z, -MapBuilder.PLAY, MapBuilder.PLAY);
         var toAim = aimPoint - own; toAim.y = 0f;
@@ -215,15 +215,15 @@ public class ArtilleryController : MonoBehaviour {
         float t = Mathf.InverseLerp(sightThreshold, 1f, zoom01);
         // At zoom01 = 0.75, t is 0.5, giving a camera height of 82.5.
         float height = Mathf.Lerp(45f, 120f, t);
-        var camTarget = aimPoint + Vector3.up * height - inA.normalized * 6f;
+        var camTarget = aimPoint + Vector3.up * height - aimFlat.normalized * 6f;
         cam.transform.position = Vector3.Lerp(cam.transform.position, camTarget, 12f * Time.deltaTime);
         var toCursor = aimPoint - cam.transform.position;
         if (toCursor.sqrMagnitude < 0.001f) toCursor = Vector3.down;
         toCursor.Normalize();
         // When looking almost straight down, the aim direction is used as the up vector to avoid a
         // degenerate LookRotation.
-        var ref1 = Mathf.Abs(toCursor.y) > 0.95f ? inA.normalized : Vector3.up;
-        cam.transform.rotation = Quaternion.Slerp(cam.transform.rotation, Quaternion.LookRotation(toCursor, ref1), 12f * Time.deltaTime);
+        var camUp = Mathf.Abs(toCursor.y) > 0.95f ? aimFlat.normalized : Vector3.up;
+        cam.transform.rotation = Quaternion.Slerp(cam.transform.rotation, Quaternion.LookRotation(toCursor, camUp), 12f * Time.deltaTime);
         cam.fieldOfView = 60f;
 
         if (marker != null) { marker.position = aimPoint + Vector3.up * 0.1f; marker.rotation = Quaternion.identity; }
